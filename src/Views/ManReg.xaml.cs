@@ -48,7 +48,7 @@ public partial class ManReg : ContentPage
             if (STimeStr != "") StartTid.Time = TimeSpan.Parse(STimeStr);
             if (SlTimeStr != "") SlutTid.Time = TimeSpan.Parse(SlTimeStr);
             // Hent aktive pålogning
-            if (Preferences.Default.Get("working", "0") == "1" && token != "")
+            if (Preferences.Default.Get("Working", "0") == "1" && token != "")
             {
                 HttpClient httpClient = new HttpClient();
                 httpClient.BaseAddress = new Uri(Preferences.Default.Get("webservice", "xcv"));
@@ -131,10 +131,10 @@ public partial class ManReg : ContentPage
     /// </summary>
     public async void Gem(object sender, EventArgs e)
     { 
-        DateTime Start = StartDato.Date; 
-        DateTime Slut  = SlutDato.Date;
-        TimeSpan StartT = StartTid.Time;
-        TimeSpan SlutT = SlutTid.Time;
+        DateTime Start = StartDato.Date.Value; 
+        DateTime Slut  = SlutDato.Date.Value;
+        TimeSpan StartT = StartTid.Time.Value;
+        TimeSpan SlutT = SlutTid.Time.Value;
         DateTime StartTot = Start.Add(StartT); 
         DateTime SlutTot = Slut.Add(SlutT);
         Boolean syg = Syg.IsChecked;
@@ -182,7 +182,7 @@ public partial class ManReg : ContentPage
                                 Status.Text += "Registreringer gemt";
                                 // Clearing the working flag stops the next default opening from
                                 // fetching a start that has now been registered.
-                                Preferences.Default.Set("working", "0");
+                                Preferences.Default.Set("Working", "0");
                                 await Navigation.PopAsync(true);
                             }
 
