@@ -36,6 +36,12 @@ public class RegistreringTests(ServerFixture server) : AppTest(server)
         var minute = started.Time.Date + new TimeSpan(started.Time.Hour, started.Time.Minute, 0);
         Assert.Equal([(started.Id + 1, true, minute, true), (started.Id + 2, false, started.Time.Date + new TimeSpan(23, 59, 0), true)],
             Records().Select(r => (r.Id, r.Start, r.Time, r.Syg)));
+
+        // With no period started the page opens on today, at the times saved last.
+        Do("tap Manuel registrering");
+        Assert.Equal(DateTime.Today, ((DatePicker)Phone.Find("StartDato")).Date);
+        Assert.Equal(minute.TimeOfDay, ((TimePicker)Phone.Find("StartTid")).Time);
+        Assert.Equal(new TimeSpan(23, 59, 0), ((TimePicker)Phone.Find("SlutTid")).Time);
     }
 
     [Fact]
