@@ -113,7 +113,11 @@ public sealed class Phone
             .GroupBy(f => f.Value).ToDictionary(g => g.Key, g => g.First().Name);
 
     // The title view first, then the page's content.
-    IEnumerable<Element> Views() => Tree(Shell.GetTitleView(Page), null).Concat(Tree(Page, Shell.GetTitleView(Page)));
+    IEnumerable<Element> Views()
+    {
+        var titleView = Shell.GetTitleView(Page);
+        return Tree(titleView, null).Concat(Tree(Page, titleView));
+    }
 
     static IEnumerable<Element> Tree(Element e, Element skip) =>
         e == null || e == skip ? [] : e is ListView ? [e] : new[] { e }.Concat(((IVisualTreeElement)e).GetVisualChildren().OfType<Element>().SelectMany(c => Tree(c, skip)));

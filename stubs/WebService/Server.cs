@@ -54,16 +54,13 @@ public static class Server
             lock (store) store.Tokens.Remove(token ?? "");
             return Results.Ok();
         });
-        app.MapGet("/Work/SetWork", (string token, string StartStop, string latitude, string longitude) => Work(token, user =>
-        {
-            store.Add(user, "Work", StartStop == "1", DateTime.Now, latitude, longitude, false);
-            return new { Message = "ok" };
-        }));
-        app.MapGet("/Work/SetBreak", (string token, string StartStop, string latitude, string longitude) => Work(token, user =>
-        {
-            store.Add(user, "Break", StartStop == "1", DateTime.Now, latitude, longitude, false);
-            return new { Message = "ok" };
-        }));
+        // Work and breaks are recorded alike: a start (1) or stop (0) at the server's time, with the position sent.
+        foreach (var kind in new[] { "Work", "Break" })
+            app.MapGet("/Work/Set" + kind, (string token, string StartStop, string latitude, string longitude) => Work(token, user =>
+            {
+                store.Add(user, kind, StartStop == "1", DateTime.Now, latitude, longitude, false);
+                return new { Message = "ok" };
+            }));
         app.MapGet("/Work/GetWorkStart", (string token) => Work(token, user =>
         {
             // The latest recorded, not the latest in time: a period registered by hand may lie ahead.

@@ -15,9 +15,6 @@ public class RegistreringTests(ServerFixture server) : AppTest(server)
         Server.Store.Add("anna", "Work", false, end, "", "", syg);
     }
 
-    static bool Shown(Phone.Phone phone, string text) =>
-        phone.Page.GetVisualTreeDescendants().OfType<Label>().Any(l => l.Text == text && l.IsVisible);
-
     [Fact]
     public void ManualRegistrationWhileWorkingReplacesTheStartedPeriod()
     {
@@ -48,8 +45,8 @@ public class RegistreringTests(ServerFixture server) : AppTest(server)
     public void ManualRegistrationShowsItsWarningsAndNeedsALogin()
     {
         Do("tap Manuel registrering", "type StartDato 07-12-2026", "type SlutDato 08-12-2026", "type StartTid 16:00", "type SlutTid 08:00");
-        Assert.True(Shown(Phone, "Start og slut dato har forskellige værdier"));
-        Assert.True(Shown(Phone, "Starttid er efter sluttid"));
+        Assert.Contains("\"Start og slut dato har forskellige værdier\"", Phone.Show());
+        Assert.Contains("\"Starttid er efter sluttid\"", Phone.Show());
 
         Do("tap Gem");
         Assert.Equal("Token ikke fundet! Login ind igen.", Text("Status"));
