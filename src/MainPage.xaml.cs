@@ -50,35 +50,42 @@ public partial class MainPage : ContentPage
 
     /// <summary>
     /// Async void, so the constructor does not wait for it; the label fills in whenever the
-    /// response arrives, and an exception here is not caught by this method.
+    /// response arrives, and a failure, an exception included, shows in the output label.
     /// </summary>
     async void GetWorkStart()
     {
         var token = Preferences.Default.Get("token", "");
         if (token != "")
         {
-            HttpClient httpClient = new();
-            // The base address comes from stored settings; when none is stored, the fallback value
-            // is used as the base address.
-            httpClient.BaseAddress = new Uri(Preferences.Default.Get("webservice", "xcv"));
-            using (HttpResponseMessage response = await httpClient.GetAsync($"Work/GetWorkStart?token={token}"))
+            try
             {
-                if (response.IsSuccessStatusCode)
+                using HttpClient httpClient = new();
+                // The base address comes from stored settings; when none is stored, the fallback value
+                // is used as the base address.
+                httpClient.BaseAddress = new Uri(Preferences.Default.Get("webservice", "xcv"));
+                using (HttpResponseMessage response = await httpClient.GetAsync($"Work/GetWorkStart?token={token}"))
                 {
-                    using (StreamReader reader = new(await response.Content.ReadAsStreamAsync()))
+                    if (response.IsSuccessStatusCode)
                     {
-                        var content = reader.ReadToEnd();
-                        var jsonObj = System.Text.Json.Nodes.JsonNode.Parse(content);
-                        var returnVal = jsonObj.Root["Message"].ToString();
-                        // The service reports success in the "Message" field; only then is
-                        // "ReturnVal" read as the start time.
-                        if (returnVal.ToLower() == "ok")
+                        using (StreamReader reader = new(await response.Content.ReadAsStreamAsync()))
                         {
-                            Tid.Text = "Arbejdstid startet " + jsonObj.Root["ReturnVal"].ToString();
+                            var content = reader.ReadToEnd();
+                            var jsonObj = System.Text.Json.Nodes.JsonNode.Parse(content);
+                            var returnVal = jsonObj.Root["Message"].ToString();
+                            // The service reports success in the "Message" field; only then is
+                            // "ReturnVal" read as the start time.
+                            if (returnVal.ToLower() == "ok")
+                            {
+                                Tid.Text = "Arbejdstid startet " + jsonObj.Root["ReturnVal"].ToString();
+                            }
+                            return;
                         }
-                        return;
                     }
+                    output.Text = "Fejl under GetWorkStart";
                 }
+            }
+            catch (Exception)
+            {
                 output.Text = "Fejl under GetWorkStart";
             }
         }
@@ -128,6 +135,8 @@ public partial class MainPage : ContentPage
     }
     async public void DoAutoReg(object sender, EventArgs e)
     {
+        // A new tap ends the location loop that an earlier tap started.
+        tokenSource?.Cancel();
         tokenSource = new CancellationTokenSource();
         ctoken = tokenSource.Token;
         // Location sampling starts only after the "always" location permission is granted.
@@ -150,9 +159,11 @@ public partial class MainPage : ContentPage
             var request = new GeolocationRequest(GeolocationAccuracy.Best, TimeSpan.FromSeconds(5));
             CancellationTokenSource cts = new CancellationTokenSource();
             var location = await Geolocation.Default.GetLocationAsync(request, cts.Token);
-            while (location == null)
+            // Without a fix, ask again on the next pass.
+            if (location == null)
             {
                 Thread.Sleep(100);
+                continue;
             }
             // Work coordinates are stored as strings and default to 0,0; Double.Parse uses the
             // current culture.
@@ -189,7 +200,7 @@ public partial class MainPage : ContentPage
                 longitude = location.Longitude;
             };
 
-            HttpClient httpClient = new();
+            using HttpClient httpClient = new();
             httpClient.BaseAddress = new Uri(Preferences.Default.Get("webservice", "xcv"));
             // The coordinates use culture-dependent ToString, so the decimal separator follows the
             // device locale.
@@ -230,9 +241,10 @@ public partial class MainPage : ContentPage
         catch (Exception ex)
         {
             // Any failure, including network or JSON errors, is shown in an alert, and the button
-            // is enabled again below.
+            // shows the stored state and is enabled again below.
             await DisplayAlert("Fejl", ex.Message, "Ok");
         }
+        SetWorkBtn(Preferences.Default.Get("Working", "0"));
         Work.IsEnabled = true;
     }
 
@@ -240,43 +252,51 @@ public partial class MainPage : ContentPage
     {
         Break.IsEnabled = false;
         Break.Text = " .... vent et øjeblik";
-        // Make request to server, pass token
-        string token = Preferences.Default.Get("token", "");
-        // Same toggle scheme as DoWork: flip the stored state and keep the new value only on an
-        // "ok" reply.
-        string atBreak = Flip(Preferences.Default.Get("atBreak", "0"));
-        Location location = await Geolocation.GetLocationAsync();
-        var latitude = 0.0;
-        var longitude = 0.0;
-        if (location != null)
+        try
         {
-            latitude = location.Latitude;
-            longitude = location.Longitude;
-        };
-        // Unlike DoWork, there is no try/catch here, so the button stays disabled and showing its
-        // waiting text if a call fails.
-        HttpClient httpClient = new();
-        httpClient.BaseAddress = new Uri(Preferences.Default.Get("webservice", "xcv"));
-        using HttpResponseMessage response = await httpClient.GetAsync($"Work/SetBreak?token={token}&StartStop={atBreak}" +
-            $"&latitude={latitude.ToString()}&longitude={longitude.ToString()}");
-        if (response.IsSuccessStatusCode)
-        {
-            using (StreamReader reader = new(await response.Content.ReadAsStreamAsync()))
+            // Make request to server, pass token
+            string token = Preferences.Default.Get("token", "");
+            // Same toggle scheme as DoWork: flip the stored state and keep the new value only on an
+            // "ok" reply.
+            string atBreak = Flip(Preferences.Default.Get("atBreak", "0"));
+            Location location = await Geolocation.GetLocationAsync();
+            var latitude = 0.0;
+            var longitude = 0.0;
+            if (location != null)
             {
-                var content = reader.ReadToEnd();
-                var jsonObj = System.Text.Json.Nodes.JsonNode.Parse(content);
-                var returnVal = jsonObj.Root["Message"].ToString();
-                if (returnVal.ToLower() == "ok")
+                latitude = location.Latitude;
+                longitude = location.Longitude;
+            };
+            using HttpClient httpClient = new();
+            httpClient.BaseAddress = new Uri(Preferences.Default.Get("webservice", "xcv"));
+            using HttpResponseMessage response = await httpClient.GetAsync($"Work/SetBreak?token={token}&StartStop={atBreak}" +
+                $"&latitude={latitude.ToString()}&longitude={longitude.ToString()}");
+            if (response.IsSuccessStatusCode)
+            {
+                using (StreamReader reader = new(await response.Content.ReadAsStreamAsync()))
                 {
-                    Preferences.Default.Set("atBreak", atBreak);
-                    SetBreakBtn(atBreak);
+                    var content = reader.ReadToEnd();
+                    var jsonObj = System.Text.Json.Nodes.JsonNode.Parse(content);
+                    var returnVal = jsonObj.Root["Message"].ToString();
+                    if (returnVal.ToLower() == "ok")
+                    {
+                        Preferences.Default.Set("atBreak", atBreak);
+                        SetBreakBtn(atBreak);
+                    }
                 }
             }
+            else
+            {
+                output.Text = "Fejl under opdatering af status";
+            }
         }
-        else
+        catch (Exception ex)
         {
-            output.Text = "Fejl under opdatering af status";
+            // As in DoWork, a failed call is shown in an alert, and the button shows the stored
+            // state and is enabled again below.
+            await DisplayAlert("Fejl", ex.Message, "Ok");
         }
+        SetBreakBtn(Preferences.Default.Get("atBreak", "0"));
         Break.IsEnabled = true;
 
     }

@@ -63,15 +63,16 @@ public partial class Login : ContentPage
 
 		Button btn = (Button)sender;
 
-		var httpClient = new HttpClient
-		{
-            BaseAddress = new Uri(Preferences.Default.Get<string>("webservice","urlnotset")),
-        };
 		try
 		{
+            using var httpClient = new HttpClient
+            {
+                BaseAddress = new Uri(Preferences.Default.Get<string>("webservice","urlnotset")),
+            };
             if ((string)btn.CommandParameter == "login")
             {
-                using (var response = await httpClient.GetAsync("login/login?username=" + Uri.EscapeDataString(user ?? "") + "&password=" + Uri.EscapeDataString(pass ?? "")))
+                // The user name and password go in the request body, so they stay out of the address.
+                using (var response = await httpClient.PostAsync("login/login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = user ?? "", ["password"] = pass ?? "" })))
                 {
                     if (response.IsSuccessStatusCode)
                     {

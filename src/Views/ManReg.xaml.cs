@@ -50,38 +50,45 @@ public partial class ManReg : ContentPage
             // Hent aktive pålogning
             if (Preferences.Default.Get("Working", "0") == "1" && token != "")
             {
-                HttpClient httpClient = new HttpClient();
-                httpClient.BaseAddress = new Uri(Preferences.Default.Get("webservice", "xcv"));
-                using (HttpResponseMessage response = await httpClient.GetAsync($"Work/GetWorkStart?token=" + token))
+                try
                 {
-                    if (response.IsSuccessStatusCode)
+                    using HttpClient httpClient = new HttpClient();
+                    httpClient.BaseAddress = new Uri(Preferences.Default.Get("webservice", "xcv"));
+                    using (HttpResponseMessage response = await httpClient.GetAsync($"Work/GetWorkStart?token=" + token))
                     {
-                        using (var streamReader = new StreamReader(await response.Content.ReadAsStreamAsync()))
+                        if (response.IsSuccessStatusCode)
                         {
-                            var json = JsonNode.Parse(streamReader.ReadToEnd());
-                            // Message is compared case-insensitively. Only "ok" makes the page
-                            // take over the returned start and id.
-                            if (json.Root["Message"].ToString().ToLower() == "ok")
+                            using (var streamReader = new StreamReader(await response.Content.ReadAsStreamAsync()))
                             {
-                                string DatoTid = json.Root["ReturnVal"].ToString();
-                                ManRegModel m = new ManRegModel();
-                                m.StartId = Int32.Parse(json.Root["Id"].ToString());
-                                var format = "dd-MM-yyyy HH:mm"; 
-                                var culture = new CultureInfo("da-DK"); 
-                                // The service returns the start as "dd-MM-yyyy HH:mm". A time part
-                                // of "07:30" becomes StartTid 07:30 and StartDato at midnight. Any
-                                // other shape throws.
-                                var dateTime = DateTime.ParseExact(json.Root["ReturnVal"].ToString(), format, culture);
+                                var json = JsonNode.Parse(streamReader.ReadToEnd());
+                                // Message is compared case-insensitively. Only "ok" makes the page
+                                // take over the returned start and id.
+                                if (json.Root["Message"].ToString().ToLower() == "ok")
+                                {
+                                    string DatoTid = json.Root["ReturnVal"].ToString();
+                                    ManRegModel m = new ManRegModel();
+                                    m.StartId = Int32.Parse(json.Root["Id"].ToString());
+                                    var format = "dd-MM-yyyy HH:mm"; 
+                                    var culture = new CultureInfo("da-DK"); 
+                                    // The service returns the start as "dd-MM-yyyy HH:mm". A time part
+                                    // of "07:30" becomes StartTid 07:30 and StartDato at midnight. Any
+                                    // other shape throws.
+                                    var dateTime = DateTime.ParseExact(json.Root["ReturnVal"].ToString(), format, culture);
                                 
-                                m.StartDato = dateTime.Date;
-                                m.StartTid = dateTime.TimeOfDay;
-                                // Replacing BindingContext pushes the model's values into the
-                                // bound pickers. This overrides the defaults set above, so the
-                                // fetched start is what the user sees.
-                                BindingContext = m;
+                                    m.StartDato = dateTime.Date;
+                                    m.StartTid = dateTime.TimeOfDay;
+                                    // Replacing BindingContext pushes the model's values into the
+                                    // bound pickers. This overrides the defaults set above, so the
+                                    // fetched start is what the user sees.
+                                    BindingContext = m;
+                                }
                             }
                         }
                     }
+                }
+                catch (Exception ex)
+                {
+                    await DisplayAlert("Fejl", ex.Message, "Ok");
                 }
             }
         }
@@ -107,7 +114,7 @@ public partial class ManReg : ContentPage
         string token = Preferences.Default.Get("token", "");
         try
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             httpClient.BaseAddress = new Uri(Preferences.Default.Get("webservice", "xcv"));
             using (HttpResponseMessage response = await httpClient.GetAsync($"Work/DeleteWork?token=" + token+"&id=" + id.ToString()))
             {
@@ -163,9 +170,9 @@ public partial class ManReg : ContentPage
                 // The period is written with dashes instead of a space and colons, for example
                 // "07-30" for the time. This keeps spaces and colons out of the query string.
                 Status.Text = StartTot.ToString("dd-MM-yyyy-HH-mm");
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 httpClient.BaseAddress = new Uri(Preferences.Default.Get("webservice", "xcv"));
-                using (HttpResponseMessage response = await httpClient.GetAsync($"Work/SetManWork?token=" + token + "&Start=" + StartTot.ToString("dd-MM-yyyy-HH-mm") + "&Slut=" + SlutTot.ToString("dd-MM-yyyy-HH-mm") + "&syg=" + syg.ToString()))
+                using (HttpResponseMessage response = await httpClient.GetAsync($"Work/SetManWork?token=" + token + "&Start=" + StartTot.ToString("dd-MM-yyyy-HH-mm") + "&Slut=" + SlutTot.ToString("dd-MM-yyyy-HH-mm") + "&syg=" + syg.ToString() + "&fri=" + fri.ToString()))
                 {
                     if (response.IsSuccessStatusCode)
                     {
@@ -190,7 +197,7 @@ public partial class ManReg : ContentPage
                     }
                     else
                     {
-                        Status.Text += "Fejl under update. " + response.Content.ToString();
+                        Status.Text += "Fejl under update. " + await response.Content.ReadAsStringAsync();
 
                     }
                 }

@@ -61,7 +61,7 @@ public partial class Registreringer : ContentPage
 		string token = Preferences.Get("token", "");
 		try
 		{
-			var _client = new HttpClient();
+			using var _client = new HttpClient();
 			// With no stored address the Uri constructor throws, which the catch shows as an
 			// alert.
 			_client.BaseAddress = new Uri(Preferences.Get("webservice", "xcv"));
@@ -74,6 +74,10 @@ public partial class Registreringer : ContentPage
 					{
 						sr.ReadToEnd();
 					}
+				}
+				else
+				{
+					await DisplayAlert("Fejl", "Fejl under sletning", "Ok");
 				}
 			}
 		}
@@ -104,37 +108,42 @@ public partial class Registreringer : ContentPage
 		// Without a token the list keeps what it showed before.
 		if (token != "")
 		{
-
-			var _client = new HttpClient();
-			_client.BaseAddress = new Uri(Preferences.Get("webservice", "xcv"));
-
-			using (HttpResponseMessage response = await _client.GetAsync("Work/ListWork" + "?token=" + token))
+			try
 			{
-				if (response.IsSuccessStatusCode)
-				{
-					// Read the response as a string.
-					string json = (await response.Content.ReadAsStringAsync()).Trim('\"').Replace("\\", "");
-					// The body is a quoted JSON string, e.g. "[{\"startId\":4}]"; stripping the
-					// quotes and backslashes leaves the array, and camel case maps startId to
-					// StartId.
-					timer = JsonSerializer.Deserialize<List<Tider>>(json, _serializerOptions);
+				using var _client = new HttpClient();
+				_client.BaseAddress = new Uri(Preferences.Get("webservice", "xcv"));
 
-					// Theme bug i farve i database
-					if (timer != null && Application.Current.RequestedTheme == AppTheme.Dark)
+				using (HttpResponseMessage response = await _client.GetAsync("Work/ListWork" + "?token=" + token))
+				{
+					if (response.IsSuccessStatusCode)
 					{
-						foreach (Tider item in timer)
+						// Read the response as a string.
+						// The body is a quoted JSON string, e.g. "[{\"startId\":4}]"; reading it as a
+						// JSON string leaves the array, and camel case maps startId to StartId.
+						string json = JsonSerializer.Deserialize<string>(await response.Content.ReadAsStringAsync());
+						timer = JsonSerializer.Deserialize<List<Tider>>(json, _serializerOptions);
+
+						// Theme bug i farve i database
+						if (timer != null && Application.Current.RequestedTheme == AppTheme.Dark)
 						{
-							// Only the exact value "White" changes.
-							if (item.Color == "White")
+							foreach (Tider item in timer)
 							{
-								item.Color = "Black";
+								// Only the exact value "White" changes.
+								if (item.Color == "White")
+								{
+									item.Color = "Black";
+								}
 							}
 						}
-					}
 
-					// Assign the list of Tider to the ListView control
-					lstArbejde.ItemsSource = timer;
+						// Assign the list of Tider to the ListView control
+						lstArbejde.ItemsSource = timer;
+					}
 				}
+			}
+			catch (Exception ex)
+			{
+				await DisplayAlert("Fejl", ex.Message, "Ok");
 			}
 		}
 	}

@@ -6,6 +6,7 @@ using System.Text;
 using MauiApp1;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Graphics;
@@ -18,6 +19,9 @@ public sealed class Phone
     public static readonly Device Device = new();
     Application app;
     Window window;
+    // The alert on the screen, if any, and the answer that the app waits for.
+    AlertArguments alert;
+    TaskCompletionSource<bool> answer;
 
     static Phone()
     {
@@ -33,10 +37,16 @@ public sealed class Phone
         Loop.Run(() =>
         {
             var mauiApp = MauiProgram.CreateMauiApp();
-            var context = new MauiContext(mauiApp.Services);
+            alert = null;
+            var context = new MauiContext(new Services(mauiApp.Services, ShowAlert));
             app = (Application)mauiApp.Services.GetRequiredService<IApplication>();
+            // A page that appears is on the platform, so its alerts are shown.
+            app.PageAppearing += (_, page) => page.IsPlatformEnabled = true;
             window = (Window)((IApplication)app).CreateWindow(new ActivationState(context));
             window.Handler = new WindowHandler(context);
+            // As the platform does once the window's page has its handler: alerts go to the phone's dialog.
+            var alerts = typeof(Window).GetProperty("AlertManager", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
+            alerts.GetType().GetMethod("Subscribe", Type.EmptyTypes).Invoke(alerts, null);
             IWindow w = window;
             w.Created();
             w.Activated();
@@ -47,6 +57,15 @@ public sealed class Phone
 
     /// <summary>As the platform's shell renderer does, the shown ShellContent gets its page.</summary>
     static void Present() => ((IShellContentController)Shell.Current.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
+
+    /// <summary>The platform's alert dialog: it stays on the screen until the user taps one of its buttons.</summary>
+    Task<bool> ShowAlert(Page page, AlertArguments args)
+    {
+        alert = args;
+        answer = new TaskCompletionSource<bool>();
+        Loop.Dialogs++;
+        return answer.Task;
+    }
 
     public Page Page => Shell.Current.CurrentPage;
 
@@ -70,6 +89,16 @@ public sealed class Phone
     string Touch(string[] w)
     {
         string arg = w.Length > 1 ? w[1] : "", rest = w.Length > 2 ? w[2] : "";
+        if (alert != null && w[0] is not ("show" or "restart"))
+        {
+            var button = string.Join(' ', w.Skip(1));
+            if (w[0] != "tap" || (button != alert.Accept && button != alert.Cancel)) return "an alert is open: tap " + alert.Cancel;
+            var accepted = button == alert.Accept;
+            alert = null;
+            Loop.Dialogs--;
+            answer.SetResult(accepted);
+            return null;
+        }
         switch (w[0])
         {
             case "show" or "restart": return null;
@@ -127,6 +156,7 @@ public sealed class Phone
     {
         var names = Names();
         var s = new StringBuilder($"== {Page.GetType().Name}: {Page.Title}\n");
+        if (alert != null) s.Append($"Alert \"{alert.Title}\": \"{alert.Message}\" [{string.Join("] [", new[] { alert.Accept, alert.Cancel }.Where(b => b != null))}]\n");
         foreach (var e in Views())
         {
             if (e is VisualElement { IsVisible: false }) continue;

@@ -4,6 +4,8 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Reflection;
 using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Storage;
@@ -16,6 +18,8 @@ public sealed class MainLoop : SynchronizationContext, IDispatcher, IDispatcherP
     readonly BlockingCollection<Action> work = new();
     Thread thread;
     int pending, stuck;
+    /// <summary>The app's operations that wait on an alert that the phone shows.</summary>
+    public int Dialogs;
 
     public bool IsDispatchRequired => Thread.CurrentThread != thread;
     public bool Dispatch(Action action) { work.Add(action); return true; }
@@ -25,7 +29,8 @@ public sealed class MainLoop : SynchronizationContext, IDispatcher, IDispatcherP
     public override void Post(SendOrPostCallback d, object state) => work.Add(() => d(state));
     public override void Send(SendOrPostCallback d, object state) => d(state);
     // The app's async void handlers: a step lasts until they have all finished, but for those that
-    // wait on what the stand-in does not show (an alert): after 10 s they are left waiting.
+    // wait on an alert, and those that wait on what the stand-in does not give: after 10 s they are
+    // left waiting.
     public override void OperationStarted() => Interlocked.Increment(ref pending);
     public override void OperationCompleted() => Interlocked.Decrement(ref pending);
 
@@ -48,9 +53,9 @@ public sealed class MainLoop : SynchronizationContext, IDispatcher, IDispatcherP
             else
             {
                 stuck = Math.Min(stuck, pending);
-                if (pending <= stuck) return;
+                if (pending <= stuck + Dialogs) return;
                 if (quiet.Elapsed.TotalSeconds < 10) continue;
-                Console.Error.WriteLine("the app waits on a dialog, which the phone stand-in does not show");
+                Console.Error.WriteLine("the app waits on something that the phone stand-in does not give");
                 stuck = pending;
                 return;
             }
@@ -69,6 +74,16 @@ public sealed class WindowHandler(IMauiContext context) : IElementHandler
     public void UpdateValue(string property) { }
     public void Invoke(string command, object args = null) { }
     public void DisconnectHandler() { }
+}
+
+/// <summary>The app's services, with the phone's alert dialog where MAUI looks for a platform's.</summary>
+public sealed class Services(IServiceProvider app, Func<Page, AlertArguments, Task<bool>> alert) : IKeyedServiceProvider
+{
+    public object GetService(Type serviceType) => app.GetService(serviceType);
+    public object GetKeyedService(Type serviceType, object serviceKey) =>
+        Equals(serviceKey, "Microsoft.Maui.Controls.DisplayAlert") ? alert : ((IKeyedServiceProvider)app).GetKeyedService(serviceType, serviceKey);
+    public object GetRequiredKeyedService(Type serviceType, object serviceKey) =>
+        GetKeyedService(serviceType, serviceKey) ?? throw new InvalidOperationException("No service " + serviceType);
 }
 
 /// <summary>The device: preferences, secure storage, position and theme, in memory.</summary>

@@ -1,12 +1,14 @@
 // Stand-in for the app's web service, written from the app's calls: users and passwords from
-// appsettings.json, tokens and work records in memory. All calls are GET with query parameters.
+// appsettings.json, tokens and work records in memory. Login is a POST of a form, so that the password
+// stays out of the address; all other calls are GET with query parameters.
 using System.Globalization;
 using System.Text.Json;
+using Microsoft.AspNetCore.Mvc;
 
 namespace WebService;
 
-/// <summary>One recorded start or stop of work ("Work") or of a break ("Break").</summary>
-public record Record(int Id, string Kind, bool Start, DateTime Time, string Latitude, string Longitude, bool Syg);
+/// <summary>One recorded start or stop of work ("Work") or of a break ("Break"); Syg and Fri mark a sick or free day.</summary>
+public record Record(int Id, string Kind, bool Start, DateTime Time, string Latitude, string Longitude, bool Syg, bool Fri = false);
 
 /// <summary>The service's data: logged-in tokens and each user's records.</summary>
 public class Store
@@ -16,8 +18,8 @@ public class Store
     int lastId;
 
     public List<Record> Of(string user) => Records.TryGetValue(user, out var list) ? list : Records[user] = new();
-    public void Add(string user, string kind, bool start, DateTime time, string latitude, string longitude, bool syg) =>
-        Of(user).Add(new Record(++lastId, kind, start, time, latitude, longitude, syg));
+    public void Add(string user, string kind, bool start, DateTime time, string latitude, string longitude, bool syg, bool fri = false) =>
+        Of(user).Add(new Record(++lastId, kind, start, time, latitude, longitude, syg, fri));
     public IEnumerable<Record> Work(string user) => Of(user).Where(r => r.Kind == "Work").OrderBy(r => r.Time).ThenBy(r => r.Id);
 }
 
@@ -41,14 +43,14 @@ public static class Server
                 return token != null && store.Tokens.TryGetValue(token, out var user) ? Results.Json(call(user)) : Results.Unauthorized();
         }
 
-        app.MapGet("/login/login", (string username, string password) =>
+        app.MapPost("/login/login", ([FromForm] string username, [FromForm] string password) =>
         {
             if (username == null || password == null || users[username] != password)
                 return Results.Json(new { result = "Forkert brugernavn eller kode" });
             var token = Guid.NewGuid().ToString("N");
             lock (store) store.Tokens[token] = username;
             return Results.Json(new { result = "Ok", token });
-        });
+        }).DisableAntiforgery();
         app.MapGet("/login/logout", (string token) =>
         {
             lock (store) store.Tokens.Remove(token ?? "");
@@ -69,14 +71,14 @@ public static class Server
                 ? new { Message = "ok", ReturnVal = last.Time.ToString("dd-MM-yyyy HH:mm"), Id = last.Id }
                 : new { Message = "Ingen arbejdstid startet", ReturnVal = "", Id = 0 };
         }));
-        app.MapGet("/Work/SetManWork", (string token, string Start, string Slut, string syg) => Work(token, user =>
+        app.MapGet("/Work/SetManWork", (string token, string Start, string Slut, string syg, string fri) => Work(token, user =>
         {
             if (!DateTime.TryParseExact(Start, ManFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out var start)
                 || !DateTime.TryParseExact(Slut, ManFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out var end))
                 return new { Message = "Forkert tidspunkt" };
-            var sick = string.Equals(syg, "True", StringComparison.OrdinalIgnoreCase);
-            store.Add(user, "Work", true, start, "", "", sick);
-            store.Add(user, "Work", false, end, "", "", sick);
+            bool sick = string.Equals(syg, "True", StringComparison.OrdinalIgnoreCase), free = string.Equals(fri, "True", StringComparison.OrdinalIgnoreCase);
+            store.Add(user, "Work", true, start, "", "", sick, free);
+            store.Add(user, "Work", false, end, "", "", sick, free);
             return new { Message = "ok" };
         }));
         app.MapGet("/Work/DeleteWork", (string token, int id) => Work(token, user =>

@@ -47,6 +47,9 @@ public abstract class AppTest
         Server.Store.Of(user).Clear();
     }
 
+    /// <summary>Points the app at an address where no service answers.</summary>
+    protected void ServiceDown() => Do("go Indstillinger", "type Webservice http://127.0.0.1:1/", "tap Gem");
+
     protected void Do(params string[] lines)
     {
         foreach (var line in lines) Phone.Do(line);

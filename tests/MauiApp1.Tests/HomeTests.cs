@@ -58,4 +58,20 @@ public class HomeTests(ServerFixture server) : AppTest(server)
         Assert.Equal("Arbejdstid startet 01-12-2026 07:30", Text("Tid"));
         Assert.Equal("Arbejdstid slut", Text("Work"));
     }
+
+    [Fact]
+    public void WhileTheServiceIsDownHomeShowsTheErrors()
+    {
+        LogIn();
+        Do("go Home", "tap Start arbejde");
+        ServiceDown();
+        Do("go Home", "tap Start pause");
+
+        Assert.Contains("Alert \"Fejl\"", Phone.Show());
+        Do("tap Ok");
+        Assert.True(((Button)Phone.Find("Break")).IsEnabled);
+
+        Do("restart");
+        Assert.Equal("Fejl under GetWorkStart", Text("output"));
+    }
 }

@@ -51,4 +51,13 @@ public class LoginTests(ServerFixture server) : AppTest(server)
         Assert.True(((Entry)Phone.Find("Kode")).IsEnabled);
         Assert.Equal("Login", Text("btnLogin"));
     }
+
+    [Fact]
+    public void LogInBeforeAnAddressIsSetShowsTheError()
+    {
+        Do("go Login", "type Bruger anna", "type Kode hemmelig", "tap Login");
+
+        Assert.Contains("Alert \"Fejl\"", Phone.Show());
+        Assert.False(Preferences.Default.ContainsKey("token"));
+    }
 }

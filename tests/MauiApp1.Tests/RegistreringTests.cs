@@ -26,13 +26,13 @@ public class RegistreringTests(ServerFixture server) : AppTest(server)
         Assert.Equal(started.Time.Date, ((DatePicker)Phone.Find("StartDato")).Date);
         Assert.Equal(new TimeSpan(started.Time.Hour, started.Time.Minute, 0), ((TimePicker)Phone.Find("StartTid")).Time);
 
-        Do("type SlutDato " + started.Time.ToString("dd-MM-yyyy"), "type SlutTid 23:59", "tap Syg", "tap Gem");
+        Do("type SlutDato " + started.Time.ToString("dd-MM-yyyy"), "type SlutTid 23:59", "tap Syg", "tap Fri", "tap Gem");
 
         Assert.IsType<MainPage>(Phone.Page);
         Assert.Equal("0", Preferences.Default.Get("Working", "1"));
         var minute = started.Time.Date + new TimeSpan(started.Time.Hour, started.Time.Minute, 0);
-        Assert.Equal([(started.Id + 1, true, minute, true), (started.Id + 2, false, started.Time.Date + new TimeSpan(23, 59, 0), true)],
-            Records().Select(r => (r.Id, r.Start, r.Time, r.Syg)));
+        Assert.Equal([(started.Id + 1, true, minute, true, true), (started.Id + 2, false, started.Time.Date + new TimeSpan(23, 59, 0), true, true)],
+            Records().Select(r => (r.Id, r.Start, r.Time, r.Syg, r.Fri)));
 
         // With no period started the page opens on today, at the times saved last.
         Do("tap Manuel registrering");
@@ -100,5 +100,21 @@ public class RegistreringTests(ServerFixture server) : AppTest(server)
         Assert.Equal([Monday.AddDays(1).AddHours(8), Monday.AddDays(1).AddHours(12)], Records().Select(r => r.Time));
         Assert.Contains("row 0: 08-12-2026 |  | 08:00 | 12:00", Phone.Show());
         Assert.DoesNotContain("row 1", Phone.Show());
+    }
+
+    [Fact]
+    public void WhileTheServiceIsDownTheRegistrationPagesShowTheError()
+    {
+        LogIn();
+        Do("go Home", "tap Start arbejde");
+        ServiceDown();
+
+        Do("go Registreringer");
+        Assert.Contains("Alert \"Fejl\"", Phone.Show());
+
+        Do("tap Ok", "go Home", "tap Manuel registrering");
+        Assert.Contains("Alert \"Fejl\"", Phone.Show());
+        Do("tap Ok");
+        Assert.Equal("anna", Text("user"));
     }
 }
