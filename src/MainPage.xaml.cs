@@ -18,16 +18,16 @@ public partial class MainPage : ContentPage
         InitializeComponent();
         // Preferences store the work and break state as the strings "0" or "1", with "0" when
         // nothing has been stored yet.
-        var m = Preferences.Default.Get("Working", "0");
-        var ignore = Preferences.Default.Get("atBreak", "0");
+        var working = Preferences.Default.Get("Working", "0");
+        var atBreak = Preferences.Default.Get("atBreak", "0");
         if (Preferences.Default.Get("token", "") != "")
         {
             user.Text = Preferences.Default.Get("username", "");
         }
-        SetWorkBtn(m);
-        SetBreakBtn(ignore);
+        SetWorkBtn(working);
+        SetBreakBtn(atBreak);
         // Only a running work period has a start time to fetch from the server.
-        if (m == "1") { GetWorkStart(); }
+        if (working == "1") { GetWorkStart(); }
     }
 
     protected override void OnAppearing()
@@ -168,10 +168,10 @@ public partial class MainPage : ContentPage
             // Work coordinates are stored as strings and default to 0,0; Double.Parse uses the
             // current culture.
             var workLat = Double.Parse(Preferences.Default.Get("workLatitude", "0"));
-            var workLoc = Double.Parse(Preferences.Default.Get("workLongititude", "0"));
-            Location location2 = new Location(workLat, workLoc);            
+            var workLong = Double.Parse(Preferences.Default.Get("workLongititude", "0"));
+            Location workLocation = new Location(workLat, workLong);            
             // Distance in kilometres from the current position to the stored work location.
-            var d = Location.CalculateDistance(location, location2, DistanceUnits.Kilometers);
+            var d = Location.CalculateDistance(location, workLocation, DistanceUnits.Kilometers);
             // One location sample per minute.
             await Task.Delay(60000);
         }
@@ -198,7 +198,7 @@ public partial class MainPage : ContentPage
             {
                 latitude = location.Latitude;
                 longitude = location.Longitude;
-            };
+            }
 
             using HttpClient httpClient = new();
             httpClient.BaseAddress = new Uri(Preferences.Default.Get("webservice", "xcv"));
@@ -266,7 +266,7 @@ public partial class MainPage : ContentPage
             {
                 latitude = location.Latitude;
                 longitude = location.Longitude;
-            };
+            }
             using HttpClient httpClient = new();
             httpClient.BaseAddress = new Uri(Preferences.Default.Get("webservice", "xcv"));
             using HttpResponseMessage response = await httpClient.GetAsync($"Work/SetBreak?token={token}&StartStop={atBreak}" +
