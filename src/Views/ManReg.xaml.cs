@@ -21,11 +21,11 @@ public partial class ManReg : ContentPage
         _setDefault = true;
 
     }
-    public ManReg(ManRegModel Tider)
+    public ManReg(ManRegModel registrering)
     {
         InitializeComponent();
         Status.Text = "";
-        BindingContext = Tider;
+        BindingContext = registrering;
         _setDefault = false;
     }
     /// <summary>
@@ -73,7 +73,7 @@ public partial class ManReg : ContentPage
                                     // The service returns the start as "dd-MM-yyyy HH:mm". A time part
                                     // of "07:30" becomes StartTid 07:30 and StartDato at midnight. Any
                                     // other shape throws.
-                                    var dateTime = DateTime.ParseExact(json.Root["ReturnVal"].ToString(), format, culture);
+                                    var dateTime = DateTime.ParseExact(DatoTid, format, culture);
                                 
                                     m.StartDato = dateTime.Date;
                                     m.StartTid = dateTime.TimeOfDay;
@@ -182,8 +182,8 @@ public partial class ManReg : ContentPage
                             var jsonString = streamReader.ReadToEnd();
 
                             // Convert to JSON object
-                            JsonNode? forecasts = JsonNode.Parse(jsonString);
-                            if (forecasts.Root["Message"].ToString().ToLower() == "ok")
+                            JsonNode? json = JsonNode.Parse(jsonString);
+                            if (json.Root["Message"].ToString().ToLower() == "ok")
                             {
 
                                 Status.Text += "Registreringer gemt";
