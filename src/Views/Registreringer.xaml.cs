@@ -61,12 +61,12 @@ public partial class Registreringer : ContentPage
 		string token = Preferences.Get("token", "");
 		try
 		{
-			using var _client = new HttpClient();
+			using var client = new HttpClient();
 			// With no stored address the Uri constructor throws, which the catch shows as an
 			// alert.
-			_client.BaseAddress = new Uri(Preferences.Get("webservice", "xcv"));
+			client.BaseAddress = new Uri(Preferences.Get("webservice", "xcv"));
 
-			using (HttpResponseMessage response = await _client.GetAsync("Work/DeleteWork" + "?token=" + token + "&id=" + id))
+			using (HttpResponseMessage response = await client.GetAsync("Work/DeleteWork" + "?token=" + token + "&id=" + id))
 			{
 				if (response.IsSuccessStatusCode)
 				{
@@ -97,7 +97,7 @@ public partial class Registreringer : ContentPage
 		List<Tider> timer = new List<Tider>();
 
 		// Options to control the conversion between JSON and List<Tider>
-		JsonSerializerOptions _serializerOptions = new JsonSerializerOptions
+		JsonSerializerOptions serializerOptions = new JsonSerializerOptions
 		{
 			PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
 			WriteIndented = true
@@ -110,10 +110,10 @@ public partial class Registreringer : ContentPage
 		{
 			try
 			{
-				using var _client = new HttpClient();
-				_client.BaseAddress = new Uri(Preferences.Get("webservice", "xcv"));
+				using var client = new HttpClient();
+				client.BaseAddress = new Uri(Preferences.Get("webservice", "xcv"));
 
-				using (HttpResponseMessage response = await _client.GetAsync("Work/ListWork" + "?token=" + token))
+				using (HttpResponseMessage response = await client.GetAsync("Work/ListWork" + "?token=" + token))
 				{
 					if (response.IsSuccessStatusCode)
 					{
@@ -121,7 +121,7 @@ public partial class Registreringer : ContentPage
 						// The body is a quoted JSON string, e.g. "[{\"startId\":4}]"; reading it as a
 						// JSON string leaves the array, and camel case maps startId to StartId.
 						string json = JsonSerializer.Deserialize<string>(await response.Content.ReadAsStringAsync());
-						timer = JsonSerializer.Deserialize<List<Tider>>(json, _serializerOptions);
+						timer = JsonSerializer.Deserialize<List<Tider>>(json, serializerOptions);
 
 						// Theme bug i farve i database
 						if (timer != null && Application.Current.RequestedTheme == AppTheme.Dark)
@@ -154,7 +154,7 @@ public partial class Registreringer : ContentPage
 		Tider t = (Tider)e.Item;
 		
 		// Creates a ManRegModel object from the selected registration
-		ManRegModel firstStart = new ManRegModel()
+		ManRegModel registrering = new ManRegModel()
 		{
 			StartDato = t.Start,
 			StartTid = t.Start.TimeOfDay,
@@ -166,7 +166,7 @@ public partial class Registreringer : ContentPage
 		};
 
 		// Use PushAsync to display ManReg with the selected registration
-		Navigation.PushAsync(new ManReg(firstStart));
+		Navigation.PushAsync(new ManReg(registrering));
 		
 	}
 }
